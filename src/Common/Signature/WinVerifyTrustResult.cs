@@ -1,0 +1,21 @@
+namespace WlanWizard.Lib.Common.Signature
+{
+    /// <summary>
+    /// HRESULT codes returned by WinVerifyTrust; any value not listed here is still a failure, not
+    /// Success.
+    /// </summary>
+    public enum WinVerifyTrustResult : uint
+    {
+        Success = 0x00000000,
+        ProviderUnknown =       0x800B0001,
+        ActionUnknown =         0x800B0002,
+        SubjectFormUnknown =     0x800B0003,
+        SubjectNotTrusted =     0x800B0004,
+        FileNotSigned =          (uint)0x800B0100,
+        SubjectExplicitlyDistrusted =   (uint)0x800B0111,
+        SignatureOrFileCorrupt = (uint)0x80096010,
+        SubjectCertExpired = 0x800B0101,
+        SubjectCertificateRevoked = 0x800B010C,
+        UntrustedRoot = 0x800b0109,
+    }
+}

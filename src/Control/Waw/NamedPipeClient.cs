@@ -1,0 +1,120 @@
+using System;
+using System.IO.Pipes;
+using System.Text;
+using System.Threading.Tasks;
+using WlanWizard.Lib.Common.Logger;
+
+namespace WlanWizard.Lib.Control.Waw
+{
+    /// <summary>
+    /// Client end of the local "wlanpipe" pipe. After Connect it keeps one read pending and passes
+    /// each received block to RcvFunc.
+    /// </summary>
+    public class NamedPipeClient : IDisposable
+    {
+        private const string PipeName = "wlanpipe";
+        private static byte[] _receiveField;
+        private NamedPipeClientStream _client;
+
+        public delegate Task Rcv(byte[] revBuf);
+
+        /// <summary>
+        /// Called on the read callback thread; its task is not awaited, so the next read starts as
+        /// soon as the call returns.
+        /// </summary>
+        public Rcv RcvFunc { get; set; }
+
+        ~NamedPipeClient()
+        {
+            Dispose(false);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        public bool Connect()
+        {
+            // Waits up to 3 s for the server. A timeout or other failure is logged and gives
+            // false.
+            _client = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
+
+            try
+            {
+                _client.Connect(3000);
+            }
+            catch (Exception e)
+            {
+                Logger.Error(LogCategory.Waw3, e.Message);
+                return false;
+            }
+
+            if (_client.IsConnected)
+            {
+                BeginRead();
+            }
+
+            return true;
+        }
+
+        public bool Write(string mess)
+        {
+            if (_client.IsConnected)
+            {
+                // Characters outside ASCII become '?'. True only means the write was started.
+                var toSend = Encoding.ASCII.GetBytes(mess);
+                _client.BeginWrite(toSend, 0, toSend.Length, WriteCallback, null);
+                return true;
+            }
+
+            return false;
+        }
+
+        public void Disconnect()
+        {
+            if (!_client.IsConnected) return;
+
+            Logger.Inform(LogCategory.Waw3, "NamedPipe: DisConnect.");
+            _client.Dispose();
+        }
+
+        private void Dispose(bool disposing)
+        {
+            if (disposing) _client?.Close();
+        }
+
+        private void BeginRead()
+        {
+            // A new array for each read lets the handler keep the previous one. The handler always
+            // gets all 1024 bytes, not just the count read, and the field is shared by every
+            // instance.
+            _receiveField = new byte[1024];
+            _client.BeginRead(_receiveField, 0, _receiveField.Length, ReceiveCallback, null);
+            Logger.Inform(LogCategory.Waw3, "NamedPipe: Now waiting.");
+        }
+
+        private void ReceiveCallback(IAsyncResult result)
+        {
+            _client.EndRead(result);
+            // The server closing the pipe ends the read loop here.
+            if (!_client.IsConnected)
+            {
+                Logger.Error(LogCategory.Waw3, "NamedPipe: DisConnect.");
+                _client.Dispose();
+                return;
+            }
+
+            RcvFunc?.Invoke(_receiveField);
+
+            BeginRead();
+        }
+
+        private void WriteCallback(IAsyncResult result)
+        {
+            _client.EndWrite(result);
+            Logger.Inform(LogCategory.Waw3, "NamedPipe: Send.");
+        }
+    }
+}
