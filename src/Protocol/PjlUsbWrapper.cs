@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using WlanWizard.Lib.Common.Data.Device;
@@ -93,7 +94,7 @@ namespace WlanWizard.Lib.Protocol
             var devPro = DeviceProfile.ToDeviceProfile(dev);
             // 強制的にポートを変更。
             devPro.Interface.CommunicationPort = SettingCommunicationPort.PrintPort;
-            using (var pc = new PrintPortController())
+            using (var pc = new PrintPortController(CancellationToken.None))
             {
                 pc.ReadTimeout = 100;
                 pc.WriteTimeout = 100;
@@ -144,7 +145,7 @@ namespace WlanWizard.Lib.Protocol
             devPro.Interface.CommunicationPort = SettingCommunicationPort.PrintPort;
             byte[] receiveData = null;
 
-            using (var pc = new PrintPortController())
+            using (var pc = new PrintPortController(CancellationToken.None))
             {
                 pc.ReadTimeout = 100;
                 pc.WriteTimeout = 100;

@@ -6,7 +6,7 @@ using WlanWizard.Lib.Common;
 using WlanWizard.Lib.Common.Data.Certificate;
 using WlanWizard.Lib.Common.Data.Device;
 using WlanWizard.Lib.Common.Data.Pjl;
-using WlanWizard.Lib.Common.Data.Pjl.ObjaccValue;
+using static WlanWizard.Lib.Common.Data.Pjl.ObjaccValue;
 using WlanWizard.Lib.Common.Data.Wlan;
 using WlanWizard.Lib.Common.Logger;
 

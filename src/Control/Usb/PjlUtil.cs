@@ -4,8 +4,8 @@ using System.Linq;
 using WlanWizard.Lib.Common;
 using WlanWizard.Lib.Common.Data.Device;
 using WlanWizard.Lib.Common.Data.Pjl;
-using WlanWizard.Lib.Common.Data.Pjl.ObjaccValue;
-using WlanWizard.Lib.Common.Data.Pjl.PjlIdContents;
+using static WlanWizard.Lib.Common.Data.Pjl.ObjaccValue;
+using static WlanWizard.Lib.Common.Data.Pjl.PjlIdContents;
 using WlanWizard.Lib.Common.Data.Wlan;
 using WlanWizard.Lib.Common.Logger;
 using WlanWizard.Lib.Protocol;
@@ -84,9 +84,9 @@ namespace WlanWizard.Lib.Control.Usb
             Dictionary<string, string> pjlSettingValues = new Dictionary<string, string>();
 
             // OBJBRWLANCNTLの設定値を格納
-            // WPSコネクション要求の状態
-            // 通常接続
-            pjlSettingValues.Add("458867", string.Format("{0}", (int)WlanWpsConnectModeStatus.Ordinary));
+            // 接続結果(458867)
+            // 初期値に戻す
+            pjlSettingValues.Add("458867", string.Format("{0}", (int)WlanAssociateResult.Initial));
             // 無線ON
             pjlSettingValues.Add("459138.2", "1");
             // 無線が有効
@@ -101,22 +101,22 @@ namespace WlanWizard.Lib.Control.Usb
             // 通信モード
             pjlSettingValues.Add("458878", string.Format("{0}", (int)submitData.WlanCommMode));
             //チャネル
-            if (submitData.WlanCommMode == WlanCommMode.Adhoc && submitData.SubmitMethod != SubmitMethod.Wps)
+            if (submitData.WlanCommMode == WlanCommMode.Adhoc && submitData.SubmitMethod != SubmitMethod.SimpleWizard)
             {
-                // The channel is sent only for ad hoc mode outside WPS. In infrastructure mode the
+                // The channel is sent only for ad hoc mode outside SimpleWizard. In infrastructure mode the
                 // printer gets no channel entry at all.
                 pjlSettingValues.Add("458879", string.Format("{0}", submitData.WlanChannel));
             }
 
             // AuthMode,WLanEncryptMode,WlanEapUserId,WlanEapPassword。認証方式毎の必要情報を格納
-            if (WlanSettingUtil.IsEnterprise((int)submitData.WLanAuthMode) && submitData.SubmitMethod != SubmitMethod.Wps)
+            if (WlanSettingUtil.IsEnterprise((int)submitData.WLanAuthMode) && submitData.SubmitMethod != SubmitMethod.SimpleWizard)
             {
                 // 認証方式
                 pjlSettingValues.Add("458881", string.Format("{0}", (int)submitData.WLanAuthMode));
                 // 内部認証方式
-                if (submitData.WLanInnerAuthMode != WlanInnerAuthMode.WHideName)
+                if (submitData.WLanInnerAuthMode != WlanInnerAuthMode.NoSet)
                 {
-                    // When the inner auth mode is WHideName, the entry is left out entirely rather
+                    // When the inner auth mode is NoSet, the entry is left out entirely rather
                     // than sent as a value.
                     pjlSettingValues.Add("459337", string.Format("{0}", (int)submitData.WLanInnerAuthMode));
                 }
@@ -156,7 +156,7 @@ namespace WlanWizard.Lib.Control.Usb
                 pjlSettingValues.Add("458881", string.Format("{0}", (int)submitData.WLanAuthMode));
                 // 暗号化方式
                 pjlSettingValues.Add("458880", string.Format("{0}", (int)submitData.WLanEncryptMode));
-                // WPS submissions land in this branch even with an enterprise auth mode, so they
+                // SimpleWizard submissions land in this branch even with an enterprise auth mode, so they
                 // never carry EAP user, password or certificate entries.
                 if (submitData.WLanEncryptMode == WlanEncryptMode.Wep)
                 {
@@ -247,7 +247,7 @@ namespace WlanWizard.Lib.Control.Usb
 
             // OBJBRWLANCNTLの設定値を格納
 
-            if (submitData.SubmitMethod == SubmitMethod.Wps)
+            if (submitData.SubmitMethod == SubmitMethod.SimpleWizard)
             {
                 // CheckConnect
                 pjlSettingValues.Add("458865", string.Format("{0}", 12));

@@ -58,7 +58,7 @@ namespace WlanWizard.Lib.Control.Usb
                 if (device?.Interface == null) throw new ArgumentNullException();
 
                 // プリントポートの種類確認
-                if (ConnectionType.PortUsb == device.Interface.Connection)
+                if (DeviceInterface.ConnectionType.USB == device.Interface.Connection)
                 {
                     // USBポート設定の場合
                     BrUsbPrintSocket socket = new BrUsbPrintSocket();

@@ -4,8 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using WlanWizard.Lib.Common.Data.Device;
-using WlanWizard.Lib.Common.Data.Pjl.PjlIdContents;
-using WlanWizard.Lib.Common.Data.Pjl.ObjaccValue;
+using static WlanWizard.Lib.Common.Data.Pjl.PjlIdContents;
+using static WlanWizard.Lib.Common.Data.Pjl.ObjaccValue;
 using WlanWizard.Lib.Common.Data.Wlan;
 using WlanWizard.Lib.Common.Logger;
 using WlanWizard.Lib.Common;
@@ -227,10 +227,10 @@ namespace WlanWizard.Lib.Control.Usb
                 bool analyzeSuccess            = analyzeResult.Item1;
                 var wlanAssociateResult        = analyzeResult.Item2;
 
-                // NonFormedAssociate, or a failed analysis, means no decision yet, and the loop
+                // Initial, or a failed analysis, means no decision yet, and the loop
                 // keeps polling. Any other result ends it with true, so true only means a final
                 // result was read, not that the association succeeded.
-                if (analyzeSuccess && wlanAssociateResult != WlanAssociateResult.NonFormedAssociate)
+                if (analyzeSuccess && wlanAssociateResult != WlanAssociateResult.Initial)
                 {
                     associateResult = wlanAssociateResult;
                     return true;
@@ -360,7 +360,7 @@ namespace WlanWizard.Lib.Control.Usb
                 Logger.Error(LogCategory.Usb, "Pjl analysis failed.");
                 return result;
             }
-            result = (wlanReportType >= (int)WlanReportCode.Heading && wlanReportType <= (int)WlanReportCode.TcpIpSettingsCanceled) ?
+            result = (wlanReportType >= (int)WlanReportCode.RepTsCodeError2 && wlanReportType <= (int)WlanReportCode.RepTsCodeError6) ?
                 (WlanReportCode)wlanReportType : WlanReportCode.InternalError; //レポートが2～6に含まれていない場合は、2(内部エラー)のレポートを返す
 
             // Logs the raw code read from the printer, not the mapped result. An out-of-range code

@@ -67,7 +67,7 @@ namespace WlanWizard.Lib.Scenario.Usb
 
                 // Result codes: -2 means the printer has no wireless option installed, -1 means an
                 // exception; other results come from WlanUtil unchanged.
-                if (WlanUtil.ConfirmWlanOptionStatus(dev) == WlanOptionStatus.NotInstalled)
+                if (WlanUtil.ConfirmWlanOptionStatus(dev) == ObjaccValue.WlanOptionStatus.Disconnected)
                 {
                     return (-2, new List<ApInfo>(), dev);
                 }
@@ -102,7 +102,7 @@ namespace WlanWizard.Lib.Scenario.Usb
                     // Codes returned: 0 linked, -1 internal error or failure to fall back to wired
                     // LAN, -2 no wireless option, -3 association failed with the printer's report
                     // code attached.
-                    if (WlanUtil.ConfirmWlanOptionStatus(dev) == WlanOptionStatus.NotInstalled)
+                    if (WlanUtil.ConfirmWlanOptionStatus(dev) == ObjaccValue.WlanOptionStatus.Disconnected)
                     {
                         return (-2, ObjaccValue.WlanReportCode.None);
                     }

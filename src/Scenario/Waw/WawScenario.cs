@@ -19,6 +19,8 @@ using WlanWizard.Lib.Control.Waw;
 /// </summary>
 namespace WlanWizard.Lib.Scenario.Waw
 {
+    using Common = WlanWizard.Lib.Common;
+
     /// <summary>
     /// WAW シナリオ実行用クラスです。
     /// </summary>
