@@ -1,4 +1,5 @@
-// Stand-in for the vendor's USB wrapper (Umbrella.BrUsbWrapper): enumerates the simulated printers.
+// Stand-in for the vendor's USB wrapper (Umbrella.BrUsbWrapper): enumerates the simulated printers
+// read from the file named by BRUSB_DEVICES.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,7 +9,7 @@ namespace Umbrella.BrUsbWrapper
     {
         public List<UsbDeviceInfo> EnumerateDevices(List<int> vendorIds)
         {
-            return new List<UsbDeviceInfo>();
+            return SimulatedPrinter.All.Where(p => vendorIds.Contains(p.VendorId)).Cast<UsbDeviceInfo>().ToList();
         }
     }
 }
