@@ -97,7 +97,16 @@ namespace WlanWizard.Lib.Control.Waw
 
         private void ReceiveCallback(IAsyncResult result)
         {
-            _client.EndRead(result);
+            try
+            {
+                _client.EndRead(result);
+            }
+            catch (Exception e)
+            {
+                // Disconnect disposed the pipe while this read was pending; the read loop ends here.
+                Logger.Inform(LogCategory.Waw3, "NamedPipe: Read ended. " + e.Message);
+                return;
+            }
             // The server closing the pipe ends the read loop here.
             if (!_client.IsConnected)
             {
