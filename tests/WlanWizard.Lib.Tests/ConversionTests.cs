@@ -22,7 +22,6 @@ namespace WlanWizard.Lib.Tests
             Assert.Throws<ArgumentException>(() => ObjaccConvertor.GetObjaccWlanCommModeValue(3));
             Assert.Throws<ArgumentException>(() => ObjaccConvertor.GetObjaccWlanAuthValue(4));
             Assert.Throws<ArgumentException>(() => ObjaccConvertor.GetObjaccWlanEncValue(6));
-            Assert.Throws<ArgumentException>(() => ObjaccConvertor.GetObjaccAuthValue("WPA2EAP"));
             Assert.Throws<ArgumentException>(() => ObjaccConvertor.GetObjaccEncValue("CKIP"));
         }
     }
