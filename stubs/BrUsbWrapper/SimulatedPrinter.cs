@@ -140,7 +140,7 @@ namespace Umbrella.BrUsbWrapper
         private void Associate()
         {
             var ssid = FromHex(GetObject("458877"));
-            var key = FromHex(_objects.ContainsKey("458890") ? _objects["458890"] : GetObject("458889.1"));
+            var key = FromHex(GetObject(GetObject("458880") == "2" ? "458889.1" : "458890"));
             var network = Networks.FirstOrDefault(n => n.Ssid == ssid);
             var (result, report) = network == null ? ("2", "2") : !string.IsNullOrEmpty(network.Key) && network.Key != key ? ("4", "6") : ("1", "0");
             _objects["458867"] = result;
