@@ -1,4 +1,5 @@
 using System;
+using System.IO.Pipes;
 using System.Threading.Tasks;
 using Waw;
 using WlanWizard.Lib.Common.Data.Command;
@@ -31,6 +32,21 @@ namespace WlanWizard.Lib.Tests
 
         [Fact]
         public Task ConnectAndExit() => WithCompanion(_ => Task.CompletedTask);
+
+        [Fact]
+        public async Task CompanionClosingThePipeEndsTheReadLoop()
+        {
+            using (var companion = new NamedPipeServerStream("wlanpipe"))
+            {
+                var accepted = companion.WaitForConnectionAsync();
+                Assert.True(await new WawScenario().ConnectNamedPipeAsync());
+                await accepted;
+            }
+            // The pending read ends at the closed pipe without taking the process down, and the
+            // wizard can connect to the companion started anew.
+            await Task.Delay(500);
+            await WithCompanion(_ => Task.CompletedTask);
+        }
 
         [Fact]
         public Task FirstSetupSucceeds() => WithCompanion(async scenario =>

@@ -97,18 +97,20 @@ namespace WlanWizard.Lib.Control.Waw
 
         private void ReceiveCallback(IAsyncResult result)
         {
+            int size;
             try
             {
-                _client.EndRead(result);
+                size = _client.EndRead(result);
             }
             catch (Exception e)
             {
-                // Disconnect disposed the pipe while this read was pending; the read loop ends here.
+                // Disconnect disposed the pipe, or the pipe broke, while this read was pending; the
+                // read loop ends here.
                 Logger.Inform(LogCategory.Waw3, "NamedPipe: Read ended. " + e.Message);
                 return;
             }
-            // The server closing the pipe ends the read loop here.
-            if (!_client.IsConnected)
+            // The server closing the pipe (a read of 0 bytes) ends the read loop here.
+            if (size == 0 || !_client.IsConnected)
             {
                 Logger.Error(LogCategory.Waw3, "NamedPipe: DisConnect.");
                 _client.Dispose();
@@ -122,7 +124,16 @@ namespace WlanWizard.Lib.Control.Waw
 
         private void WriteCallback(IAsyncResult result)
         {
-            _client.EndWrite(result);
+            try
+            {
+                _client.EndWrite(result);
+            }
+            catch (Exception e)
+            {
+                // The pipe broke or was disconnected while this write was in flight.
+                Logger.Error(LogCategory.Waw3, "NamedPipe: Send failed. " + e.Message);
+                return;
+            }
             Logger.Inform(LogCategory.Waw3, "NamedPipe: Send.");
         }
     }
