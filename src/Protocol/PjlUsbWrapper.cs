@@ -203,6 +203,12 @@ namespace WlanWizard.Lib.Protocol
                     for (int i = 0; size == 0 && i < (readTimeout / readInterval); i++)
                     {
                         size = pc.ReadData(resBytes, 0, resBytes.Length);
+                        if (size < 0)
+                        {
+                            Logger.Error(LogCategory.Usb,
+                                $"[UsbSwitcher.ReadWoDriver] Read from {devPro} has failed");
+                            return Tuple.Create(-3, (byte[])null);
+                        }
 
                         ms.Write(resBytes, 0, size);
                         Task.Delay(readInterval).Wait();
