@@ -21,6 +21,10 @@ namespace WlanWizard.Lib.Control.Usb
         /// </summary>
         private IBrConnection _connection;
         /// <summary>
+        /// キャンセル要求時のコールバック登録
+        /// </summary>
+        private CancellationTokenRegistration _cancelRegistration;
+        /// <summary>
         /// 破棄済みフラグ
         /// </summary>
         private bool _mDisposed;
@@ -72,6 +76,7 @@ namespace WlanWizard.Lib.Control.Usb
                         // _connection is assigned before the cancellation callback is registered,
                         // so the callback finds a connection unless Dispose has set it to null,
                         // which the ?. covers.
+                        _connection?.Close();
                         _connection = new BrUsbConnection(socket);
                         // The timeouts are copied into the connection here. Changing ReadTimeout
                         // or WriteTimeout after Connect has no effect on this connection.
@@ -80,7 +85,8 @@ namespace WlanWizard.Lib.Control.Usb
 
                         // キャンセルが要求された時は、
                         // 通信中のスレッドがI/OからブロックされないようIOをShutDownする
-                        _cancelToken.Register(() => { _connection?.Shutdown(BrConnectionDirection.Both); });
+                        _cancelRegistration.Dispose();
+                        _cancelRegistration = _cancelToken.Register(() => { _connection?.Shutdown(BrConnectionDirection.Both); });
                         return true;
                     }
                     // The unconnected socket is closed here because it is never stored in
@@ -161,6 +167,7 @@ namespace WlanWizard.Lib.Control.Usb
                 // finalized. Only Dispose() closes the USB socket.
                 if (isDisposing)
                 {
+                    _cancelRegistration.Dispose();
                     if (_connection != null)
                     {
                         _connection.Close();

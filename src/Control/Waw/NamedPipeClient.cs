@@ -13,7 +13,7 @@ namespace WlanWizard.Lib.Control.Waw
     public class NamedPipeClient : IDisposable
     {
         private const string PipeName = "wlanpipe";
-        private static byte[] _receiveField;
+        private byte[] _receiveField;
         private NamedPipeClientStream _client;
 
         public delegate Task Rcv(byte[] revBuf);
@@ -88,8 +88,7 @@ namespace WlanWizard.Lib.Control.Waw
         private void BeginRead()
         {
             // A new array for each read lets the handler keep the previous one. The handler always
-            // gets all 1024 bytes, not just the count read, and the field is shared by every
-            // instance.
+            // gets all 1024 bytes, not just the count read.
             _receiveField = new byte[1024];
             _client.BeginRead(_receiveField, 0, _receiveField.Length, ReceiveCallback, null);
             Logger.Inform(LogCategory.Waw3, "NamedPipe: Now waiting.");

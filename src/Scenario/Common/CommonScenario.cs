@@ -45,7 +45,7 @@ namespace WlanWizard.Lib.Scenario.Common
                 // The mapping is created before the checker runs so the data it writes survives
                 // after it exits; capacity is 1024 × 10 = 10240 bytes, but only the first 1024 are
                 // read back.
-                MemoryMappedFile sharedMem = CreateOrOpenSharedMemory(SharedMemoryName, SharedMemorySize * 10);
+                using MemoryMappedFile sharedMem = CreateOrOpenSharedMemory(SharedMemoryName, SharedMemorySize * 10);
 
                 var args = "-nofile";
                 if (support5G)
@@ -145,9 +145,8 @@ namespace WlanWizard.Lib.Scenario.Common
         /// <returns>処理結果</returns>
         private static String ReadSharedMemory(MemoryMappedFile mem, int memSize)
         {
-            // The view stream is not disposed here, and a single Read may return fewer than
-            // memSize bytes.
-            MemoryMappedViewStream stream = mem.CreateViewStream();
+            // A single Read may return fewer than memSize bytes.
+            using MemoryMappedViewStream stream = mem.CreateViewStream();
             byte[] outputBytes = new byte[memSize];
             stream.Read(outputBytes, 0, memSize);
             return Encoding.ASCII.GetString(outputBytes);
