@@ -20,7 +20,7 @@ namespace WlanWizard.Lib.Control.Usb
         /// <summary>
         /// ログ出力時に値を伏せるPJLID(ネットワークキー, EAPパスワード)
         /// </summary>
-        private static readonly string[] SecretPjlIds = { "458889.1", "458890", "459378" };
+        private static readonly string[] SecretPjlIds = { ObjaccId.WLAN_NETWORK_KEY_WEP, ObjaccId.WLAN_NETWORK_KEY, ObjaccId.WLAN_AUTH_USER_PASS };
 
         /// <summary>
         /// PJLの取得
@@ -86,48 +86,48 @@ namespace WlanWizard.Lib.Control.Usb
             // OBJBRWLANCNTLの設定値を格納
             // 接続結果(458867)
             // 初期値に戻す
-            pjlSettingValues.Add("458867", string.Format("{0}", (int)WlanAssociateResult.Initial));
+            pjlSettingValues.Add(ObjaccId.WLAN_ASSOCIATE_RESULT, string.Format("{0}", (int)WlanAssociateResult.Initial));
             // 無線ON
-            pjlSettingValues.Add("459138.2", "1");
+            pjlSettingValues.Add(ObjaccId.MULTI_IF_INTERFACE_ENABLE_IMMEDIATE2, "1");
             // 無線が有効
-            pjlSettingValues.Add("459138.1", "0");
+            pjlSettingValues.Add(ObjaccId.MULTI_IF_INTERFACE_ENABLE_IMMEDIATE1, "0");
 
             // 無線BeginConnect
-            pjlSettingValues.Add("458876", "1");
+            pjlSettingValues.Add(ObjaccId.WLAN_MODE, "1");
 
             // OBJBRWLANの設定値を格納
             // SSID
-            pjlSettingValues.Add("458877", StringUtil.ConvAsciiString2Hex(submitData.WlanName));
+            pjlSettingValues.Add(ObjaccId.WLAN_NAME, StringUtil.ConvAsciiString2Hex(submitData.WlanName));
             // 通信モード
-            pjlSettingValues.Add("458878", string.Format("{0}", (int)submitData.WlanCommMode));
+            pjlSettingValues.Add(ObjaccId.WLAN_COMM_MODE, string.Format("{0}", (int)submitData.WlanCommMode));
             //チャネル
             if (submitData.WlanCommMode == WlanCommMode.Adhoc && submitData.SubmitMethod != SubmitMethod.SimpleWizard)
             {
                 // The channel is sent only for ad hoc mode outside SimpleWizard. In infrastructure mode the
                 // printer gets no channel entry at all.
-                pjlSettingValues.Add("458879", string.Format("{0}", submitData.WlanChannel));
+                pjlSettingValues.Add(ObjaccId.WLAN_CHANNEL, string.Format("{0}", submitData.WlanChannel));
             }
 
             // AuthMode,WLanEncryptMode,WlanEapUserId,WlanEapPassword。認証方式毎の必要情報を格納
             if (WlanSettingUtil.IsEnterprise((int)submitData.WLanAuthMode) && submitData.SubmitMethod != SubmitMethod.SimpleWizard)
             {
                 // 認証方式
-                pjlSettingValues.Add("458881", string.Format("{0}", (int)submitData.WLanAuthMode));
+                pjlSettingValues.Add(ObjaccId.WLAN_AUTH_MODE, string.Format("{0}", (int)submitData.WLanAuthMode));
                 // 内部認証方式
                 if (submitData.WLanInnerAuthMode != WlanInnerAuthMode.NoSet)
                 {
                     // When the inner auth mode is NoSet, the entry is left out entirely rather
                     // than sent as a value.
-                    pjlSettingValues.Add("459337", string.Format("{0}", (int)submitData.WLanInnerAuthMode));
+                    pjlSettingValues.Add(ObjaccId.WLAN_INNER_AUTH_MODE, string.Format("{0}", (int)submitData.WLanInnerAuthMode));
                 }
                 // 暗号化方式
-                pjlSettingValues.Add("458880", string.Format("{0}", (int)submitData.WLanEncryptMode));
+                pjlSettingValues.Add(ObjaccId.WLAN_ENCRYPT_MODE, string.Format("{0}", (int)submitData.WLanEncryptMode));
                 // EAPユーザーID
-                pjlSettingValues.Add("459377", StringUtil.ConvAsciiString2Hex(submitData.WLanEapUserId));
+                pjlSettingValues.Add(ObjaccId.WLAN_AUTH_USER_ID, StringUtil.ConvAsciiString2Hex(submitData.WLanEapUserId));
                 if (WlanSettingUtil.IsNeedUserPassword((int)submitData.WLanAuthMode))
                 {
                     // EAPパスワード
-                    pjlSettingValues.Add("459378", StringUtil.ConvAsciiString2Hex(submitData.WLanEapPassword));
+                    pjlSettingValues.Add(ObjaccId.WLAN_AUTH_USER_PASS, StringUtil.ConvAsciiString2Hex(submitData.WLanEapPassword));
                 }
                 if (WlanSettingUtil.IsNeedCertificateSetting((int)submitData.WLanAuthMode))
                 {
@@ -136,32 +136,32 @@ namespace WlanWizard.Lib.Control.Usb
                     {
                         // A null index adds no entry, because formatting null would send an empty
                         // value.
-                        pjlSettingValues.Add("459340", string.Format("{0}", submitData.WLanAuthClientCertIndex));
+                        pjlSettingValues.Add(ObjaccId.WLAN_AUTH_CLIENT_CERT_INDEX, string.Format("{0}", submitData.WLanAuthClientCertIndex));
                     }
                     // サーバ証明書の検証
-                    pjlSettingValues.Add("459339", string.Format("{0}", (int)submitData.WLanServerCertVerification));
+                    pjlSettingValues.Add(ObjaccId.WLAN_SERVER_CERT_VERIFICATION, string.Format("{0}", (int)submitData.WLanServerCertVerification));
                     // The server ID is sent only when the chosen verification mode needs one. It
                     // is encoded with ConvUtf82Hex, unlike the user ID and keys, which go through
                     // the ASCII conversion.
                     if (WlanSettingUtil.IsNeedServerId((int)submitData.WLanServerCertVerification))
                     {
                         // 認証サーバのID
-                        pjlSettingValues.Add("459338", StringUtil.ConvUtf82Hex(submitData.WLanAuthServerId));
+                        pjlSettingValues.Add(ObjaccId.WLAN_AUTH_SERVER_ID, StringUtil.ConvUtf82Hex(submitData.WLanAuthServerId));
                     }
                 }
             }
             else
             {
                 // 認証方式
-                pjlSettingValues.Add("458881", string.Format("{0}", (int)submitData.WLanAuthMode));
+                pjlSettingValues.Add(ObjaccId.WLAN_AUTH_MODE, string.Format("{0}", (int)submitData.WLanAuthMode));
                 // 暗号化方式
-                pjlSettingValues.Add("458880", string.Format("{0}", (int)submitData.WLanEncryptMode));
+                pjlSettingValues.Add(ObjaccId.WLAN_ENCRYPT_MODE, string.Format("{0}", (int)submitData.WLanEncryptMode));
                 // SimpleWizard submissions land in this branch even with an enterprise auth mode, so they
                 // never carry EAP user, password or certificate entries.
                 if (submitData.WLanEncryptMode == WlanEncryptMode.Wep)
                 {
                     // WlanKeyID
-                    pjlSettingValues.Add("458885", "1");
+                    pjlSettingValues.Add(ObjaccId.WLAN_WEP_KEY_DEFAULT_INDEX, "1");
 
                     // Both stay 0 for any key length other than 5, 10, 13 or 26. A charType of 0
                     // then falls through to the ASCII branch below.
@@ -174,32 +174,32 @@ namespace WlanWizard.Lib.Control.Usb
                     switch (submitData.WlanNetworkKey.Length)
                     {
                     case 5:
-                        formatType = 1;
-                        charType   = 2;
+                        formatType = (int)WLanWepKeySize.Size40;
+                        charType   = (int)WlanWepType.Ascii;
                         break;
                     case 10:
-                        formatType = 1;
-                        charType   = 1;
+                        formatType = (int)WLanWepKeySize.Size40;
+                        charType   = (int)WlanWepType.Hex;
                         break;
                     case 13:
-                        formatType = 2;
-                        charType   = 2;
+                        formatType = (int)WLanWepKeySize.Size104;
+                        charType   = (int)WlanWepType.Ascii;
                         break;
                     case 26:
-                        formatType = 2;
-                        charType   = 1;
+                        formatType = (int)WLanWepKeySize.Size104;
+                        charType   = (int)WlanWepType.Hex;
                         break;
                     default:
                         break;
                     }
 
                     // WlanNetworkKeyFormat
-                    pjlSettingValues.Add("458887.1", string.Format("{0}", formatType));
+                    pjlSettingValues.Add(ObjaccId.WLAN_WEP_KEY_SIZE1, string.Format("{0}", formatType));
 
-                    pjlSettingValues.Add("458888.1", string.Format("{0}", charType));
+                    pjlSettingValues.Add(ObjaccId.WLAN_WEP_KEY_TYPE1, string.Format("{0}", charType));
 
                     // WlanNetworkKey
-                    if (charType == 1)
+                    if (charType == (int)WlanWepType.Hex)
                     {
                         // 16進数
                         // 2文字ごとに"-"で区切って送信する。
@@ -213,12 +213,12 @@ namespace WlanWizard.Lib.Control.Usb
                         {
                             work.Add(new string(submitData.WlanNetworkKey.Skip(i).Take(2).ToArray()));
                         }
-                        pjlSettingValues.Add("458889.1", string.Join("-", work));
+                        pjlSettingValues.Add(ObjaccId.WLAN_NETWORK_KEY_WEP, string.Join("-", work));
                     }
                     else
                     {
                         // ascii文字
-                        pjlSettingValues.Add("458889.1", StringUtil.ConvAsciiString2Hex(submitData.WlanNetworkKey) ?? "");
+                        pjlSettingValues.Add(ObjaccId.WLAN_NETWORK_KEY_WEP, StringUtil.ConvAsciiString2Hex(submitData.WlanNetworkKey) ?? "");
                     }
                 }
                 else if (submitData.WLanEncryptMode == WlanEncryptMode.Tkip ||
@@ -226,36 +226,36 @@ namespace WlanWizard.Lib.Control.Usb
                          submitData.WLanEncryptMode == WlanEncryptMode.TkipAes)
                 {
                     // WlanNetworkKey
-                    pjlSettingValues.Add("458890", StringUtil.ConvAsciiString2Hex(submitData.WlanNetworkKey));
+                    pjlSettingValues.Add(ObjaccId.WLAN_NETWORK_KEY, StringUtil.ConvAsciiString2Hex(submitData.WlanNetworkKey));
                 }
             }
             // TcpIpMethod
-            pjlSettingValues.Add("458970.2", string.Format("{0}", (int)submitData.TcpIpMethod));
+            pjlSettingValues.Add(ObjaccId.TCP_IP_METHOD2, string.Format("{0}", (int)submitData.TcpIpMethod));
             // Address, mask and gateway are sent only for static addressing. With TcpIpMethod.Auto
             // none of the three entries exist.
             if (submitData.TcpIpMethod == TcpIpMethod.Static)
             {
                 // TcpIpAddress
-                pjlSettingValues.Add("458967.2", StringUtil.ConvStrIpAddressToHexAddress(submitData.TcpIpAddress));
+                pjlSettingValues.Add(ObjaccId.BR_MULTI_IF_TCP_IP_ADDRESS2, StringUtil.ConvStrIpAddressToHexAddress(submitData.TcpIpAddress));
                 // TcpIpSubnetMask
-                pjlSettingValues.Add("458968.2", StringUtil.ConvStrIpAddressToHexAddress(submitData.TcpIpSubnetMask));
+                pjlSettingValues.Add(ObjaccId.BR_MULTI_IF_TCP_IP_SUBNET_MASK, StringUtil.ConvStrIpAddressToHexAddress(submitData.TcpIpSubnetMask));
                 // TcpIpGateway
-                pjlSettingValues.Add("458969.2", StringUtil.ConvStrIpAddressToHexAddress(submitData.TcpIpGateway));
+                pjlSettingValues.Add(ObjaccId.BR_MULTI_IF_TCP_IP_GATEWAY, StringUtil.ConvStrIpAddressToHexAddress(submitData.TcpIpGateway));
             }
             // TcpIpUpdate2
-            pjlSettingValues.Add("458971.2", submitData.TcpIpUpdate2 ?? "");
+            pjlSettingValues.Add(ObjaccId.TCP_IP_UPDATE2, submitData.TcpIpUpdate2 ?? "");
 
             // OBJBRWLANCNTLの設定値を格納
 
             if (submitData.SubmitMethod == SubmitMethod.SimpleWizard)
             {
                 // CheckConnect
-                pjlSettingValues.Add("458865", string.Format("{0}", 12));
+                pjlSettingValues.Add(ObjaccId.WLAN_ASSOCIATE, string.Format("{0}", (int)WlanAssociate.SimpleWizard2));
             }
             else
             {
                 // BeginConfigure
-                pjlSettingValues.Add("458865", string.Format("{0}", 1));
+                pjlSettingValues.Add(ObjaccId.WLAN_ASSOCIATE, string.Format("{0}", (int)WlanAssociate.Associate));
             }
 
             // Dictionaryの無線LAN設定PJLをbyte[]に変換する
@@ -282,9 +282,9 @@ namespace WlanWizard.Lib.Control.Usb
 
             // OBJBRWLANCNTLの設定値を格納
             // 無線OFF
-            pjlSettingValues.Add("459138.2", "0");
+            pjlSettingValues.Add(ObjaccId.MULTI_IF_INTERFACE_ENABLE_IMMEDIATE2, "0");
             // WLANプロトコールの無効化
-            pjlSettingValues.Add("459138.1", "1");
+            pjlSettingValues.Add(ObjaccId.MULTI_IF_INTERFACE_ENABLE_IMMEDIATE1, "1");
 
             // Dictionaryの無線LAN設定PJLをbyte[]に変換する
             string pjlSettingCommands = ConvDictToPjlCommand(pjlSettingValues);
@@ -302,7 +302,7 @@ namespace WlanWizard.Lib.Control.Usb
         private static string ConvDictToPjlCommand(Dictionary<string, string> dict)
         {
             // ユニバーサルイジェクションコマンドと@PJLコマンドから始める
-            string pjlCommand = "\u001B%-12345X@PJL";
+            string pjlCommand = PjlSendData.PjlStrPrefix;
             foreach (KeyValuePair<string, string> kvp in dict)
             {
                 string pjlId      = kvp.Key;
@@ -336,7 +336,7 @@ namespace WlanWizard.Lib.Control.Usb
             }
             // Closes with the same universal exit language sequence it opened with, so the printer
             // leaves PJL mode at the end of the job.
-            pjlCommand += "\r\n\u001B%-12345X";
+            pjlCommand += PjlSendData.PjlStrSuffix;
 
 
             return pjlCommand;

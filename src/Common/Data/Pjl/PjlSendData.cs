@@ -4,7 +4,7 @@ namespace WlanWizard.Lib.Common.Data.Pjl
     {
         // PJL (Printer Job Language) constant
         public const string PjlStrPrefix = "\x1b%-12345X@PJL";
-        public const string PjlStrSufix = "\x0d\x0a\x1b%-12345X";
+        public const string PjlStrSuffix = "\x0d\x0a\x1b%-12345X";
 
         public static byte[] PjlPrefix { get; } = { 0x1B, (byte)'%', (byte)'-', (byte)'1', (byte)'2', (byte)'3', (byte)'4', (byte)'5', (byte)'X', (byte)'@',
                                                     (byte)'P', (byte)'J', (byte)'L', 0x0D, 0x0A, (byte)'@', (byte)'P', (byte)'J', (byte)'L', (byte)' ' };
