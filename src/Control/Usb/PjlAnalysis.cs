@@ -182,7 +182,7 @@ namespace WlanWizard.Lib.Control.Usb
         public static (bool, WlanAssociateResult) AnalyzeWlanAssociateResult(PjlData pjl)
         {
             Logger.Debug(LogCategory.Usb, "WlanAssociateResult PJL Data is below\n" + pjl.ResultData);
-            var (result, associateResult) = AnalyzePjlIntResponse(pjl, @"458867");
+            var (result, associateResult) = AnalyzePjlIntResponse(pjl, ObjaccId.WLAN_ASSOCIATE_RESULT);
             // The integer is cast without range checks, so unknown codes become unnamed enum
             // values.
             return (result, (WlanAssociateResult)associateResult);
@@ -302,13 +302,13 @@ namespace WlanWizard.Lib.Control.Usb
             {
                 switch (label)
                 {
-                    case @"458971.2":
+                    case ObjaccId.BR_MULTI_IFTCPIP_UPDATE_2:
                         /*
                         * "@BDC ECHO \" VDEV,Vendor    $,Vendor WLAN-D$,XX00XX000000,FF:FF:FF:FF:FF:FF,FF,FF,1,2,0-2,3-7\r"
                         */
                         dev.MacAddress = value;
                         break;
-                    case @"Auth":
+                    case ObjaccId.BRPS_W_LAN_CAPABILITY_AUTH_MODE_SUPPRTED:
                         var authSupportInfo = new AuthSupportInfo(value);
                         // A failed auth-support parse fails the whole VDEV line and leaves
                         // dev.AuthSupportInfo unchanged.
@@ -319,14 +319,14 @@ namespace WlanWizard.Lib.Control.Usb
 
                         dev.AuthSupportInfo = authSupportInfo;
                         break;
-                    case @"459333":
+                    case ObjaccId.BR_CERTIFICATE_CA_CERT_NUM:
                         if (!dev.SetCertNum(value))
                         {
                             return false;
                         }
 
                         break;
-                    case @"458843":
+                    case ObjaccId.BRPS_W_LAN_AVAILABLE_CHANNEL:
                         break;
                 }
 
@@ -401,14 +401,14 @@ namespace WlanWizard.Lib.Control.Usb
             {
                 switch (label)
                 {
-                    case @"459331.*":
+                    case ObjaccId.BR_CERTIFICATE_DEVICE_CERT_INFO_CERT_INDEX:
                         /*
                         * "@BDC ECHO \" LCE$,459331$,459332\r"
                         * "@BDC ECHO \" VCE,0,TestCert-1\r"
                         */
                         cert.CertIndex = Convert.ToInt32(value);
                         break;
-                    case @"459332.*":
+                    case ObjaccId.BR_CERTIFICATE_DEVICE_CERT_INFO_CERT_NAME:
                         // The certificate name arrives hex-encoded and is decoded as UTF-8.
                         cert.CertName = StringUtil.ConvHexString2Utf8String(value);
                         break;
@@ -431,31 +431,31 @@ namespace WlanWizard.Lib.Control.Usb
             {
                 switch (label)
                 {
-                    case @"458848.*":
+                    case ObjaccId.BRPS_AVAILABLE_W_LAN_NAME:
                         apInfo.WlanName = value;
                         break;
-                    case @"459884.*":
+                    case ObjaccId.BRPS_AVAILABLE_W_LAN_BAND:
                         apInfo.WlanBand = Convert.ToInt32(value);
                         break;
-                    case @"458850.*":
+                    case ObjaccId.BRPS_AVAILABLE_W_LAN_COMM_MODE:
                         apInfo.WLanCommMode = Convert.ToInt32(value);
                         break;
-                    case @"458851.*":
+                    case ObjaccId.BRPS_AVAILABLE_W_LAN_CHANNEL:
                         apInfo.WlanChannel = Convert.ToInt32(value);
                         break;
-                    case @"458852.*":
+                    case ObjaccId.BRPS_AVAILABLE_W_LAN_POWER_LEVEL:
                         apInfo.WLanPowerLevel = Convert.ToInt32(value);
                         break;
-                    case @"458853.*":
+                    case ObjaccId.BRPS_AVAILABLE_W_LAN_AUTH_MODE:
                         apInfo.WLanAuthMode = Convert.ToInt32(value);
                         break;
-                    case @"458854.*":
+                    case ObjaccId.BRPS_AVAILABLE_W_LAN_ENCRYPT_MODE:
                         apInfo.WLanEncryptMode = Convert.ToInt32(value);
                         break;
-                    case @"459713.*":
+                    case ObjaccId.BRPS_AVAILABLE_W_LAN_AUTH_MODE_DETAIL:
                         apInfo.WLanAuthModeDetail = Convert.ToInt32(value);
                         break;
-                    case @"459714.*":
+                    case ObjaccId.BRPS_AVAILABLE_W_LAN_ENCRYPT_MODE_DETAIL:
                         apInfo.WLanEncryptModeDetail = Convert.ToInt32(value);
                         break;
                 }
