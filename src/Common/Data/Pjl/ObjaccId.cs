@@ -6,7 +6,7 @@ namespace WlanWizard.Lib.Common.Data.Pjl
     /// </summary>
     public class ObjaccId
     {
-        // === AvaliableWLan === //
+        // === AvailableWLan === //
         public const string BRPS_AVAILABLE_W_LAN_NAME = "458848.*";
         public const string BRPS_AVAILABLE_W_LAN_MODE = "458849.*";
         public const string BRPS_AVAILABLE_W_LAN_BAND = "459884.*";
@@ -25,10 +25,10 @@ namespace WlanWizard.Lib.Common.Data.Pjl
         public const string BR_MULTI_IFTCPIP_UPDATE_2 = "458971.2";
 
         // === DeviceScan === //
-        public const string BRPS_W_LAN_CAPABILITY_AUTH_MODE_SUPPRTED = "Auth";
         /// <summary>
         /// Unlike its neighbours this is a plain word and not a numeric ID.
         /// </summary>
+        public const string BRPS_W_LAN_CAPABILITY_AUTH_MODE_SUPPRTED = "Auth";
         public const string BRPS_W_LAN_DOT11_SUPPORTED = "458842";
 
         // === Certification === //
