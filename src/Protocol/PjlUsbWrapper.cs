@@ -73,14 +73,12 @@ namespace WlanWizard.Lib.Protocol
             // Unknown ids return -3 without opening the port.
             if (bytes == null) return -3;
 
-            var code = WriteWoDriver(dev, bytes);
-            return code;
+            return WriteWoDriver(dev, bytes);
         }
 
         public static int SetCommand(byte[] sendCommand, DeviceData dev)
         {
-            var code = WriteWoDriver(dev, sendCommand);
-            return code;
+            return WriteWoDriver(dev, sendCommand);
         }
 
         /// <summary>
@@ -248,8 +246,7 @@ namespace WlanWizard.Lib.Protocol
             // lines that start with UEL. Example: "A\r\n\x0CB\r\n\r\n" gives 2.
             var list = Encoding.UTF8.GetString(data).Replace("\r\n\x0C", "\r\n").Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
             list.RemoveAll(x => x.StartsWith("\x1B%-12345X", StringComparison.Ordinal)); // UEL
-            var numberOfLines = list.Count;
-            return numberOfLines;
+            return list.Count;
         }
     }
 }

@@ -63,14 +63,13 @@ namespace WlanWizard.Lib.Control.Usb
 
         private static DeviceData CreateDeviceData(Umbrella.BrUsbWrapper.UsbDeviceInfo devInfo)
         {
-            DeviceData data = new DeviceData()
+            return new DeviceData()
             {
                 VendorId = devInfo.VendorId.ToString(CultureInfo.InvariantCulture),
                 ProductId = devInfo.ProductId.ToString(CultureInfo.InvariantCulture),
                 Serial = devInfo.SerialNumber,
                 ModelName = devInfo.VendorName + " " + devInfo.ModelName
             };
-            return data;
         }
     }
 }

@@ -160,8 +160,7 @@ namespace WlanWizard.Lib.Control.Usb
             * "@BDC ECHO \" VAP,TEST1$,TYPE$AP$,COMM$IBSS,CH$1,NULL$LA,POWER$2,ENC1$(null),AUTH$02020100,ENC2$02020200\r"
             * "@BDC ECHO \" VAP,TEST-SHARE SSID11$,ACCESS-POINT$03020000,COMM$INFRA,CH$46,NULL$CA,POWER$3,ENC1$WEP,AUTH$01000000,ENC2$03010102\r" (SSID = "TEST-SHARE SSID11" / ACCESS POINT = 3)
             */
-            var (isApSuccess, apInfoList2) = AnalyzeVapLine(apDeviceIdList, apValueList);
-            apInfoList = apInfoList2;
+            (var isApSuccess, apInfoList) = AnalyzeVapLine(apDeviceIdList, apValueList);
             if (!isApSuccess)
             {
                 Logger.Error(LogCategory.Usb, @"Failed to analyze VAP line.");

@@ -265,9 +265,8 @@ namespace WlanWizard.Lib.Control.Usb
             // The log copy masks the values of SecretPjlIds with asterisks, while the bytes
             // actually sent come from the unmasked pjlSettingCommands.
             Logger.Debug(LogCategory.Usb, "Send PJL Data is below\n" + ConvDictToPjlCommand(pjlLogValues));
-            byte[] pjlSettingCommandByteArray          = StringUtil.Utf8String2Byte(pjlSettingCommands);
 
-            return pjlSettingCommandByteArray;
+            return StringUtil.Utf8String2Byte(pjlSettingCommands);
         }
 
         /// <summary>
@@ -290,8 +289,7 @@ namespace WlanWizard.Lib.Control.Usb
             string pjlSettingCommands = ConvDictToPjlCommand(pjlSettingValues);
             // No masking is needed here because neither entry is in SecretPjlIds.
             Logger.Debug(LogCategory.Usb, "Send PJL Data is below\n" + pjlSettingCommands);
-            byte[] pjlSettingCommandByteArray = StringUtil.Utf8String2Byte(pjlSettingCommands);
-            return pjlSettingCommandByteArray;
+            return StringUtil.Utf8String2Byte(pjlSettingCommands);
         }
 
         /// <summary>

@@ -71,11 +71,7 @@ namespace WlanWizard.Lib.Control.Usb
                     return (-1, new List<ApInfo>(), dev);
                 }
 
-                var analyzeResult = PjlAnalysis.AnalyzeAvailableWlanPjlData(availableWLanPjlData, dev);
-
-                int analyzeErrorCode  = analyzeResult.Item1;
-                var aps               = analyzeResult.Item2;
-                var deviceData        = analyzeResult.Item3;
+                var (analyzeErrorCode, aps, deviceData) = PjlAnalysis.AnalyzeAvailableWlanPjlData(availableWLanPjlData, dev);
 
                 // 検索完了待ち追加
                 if (analyzeErrorCode == -1)
@@ -120,17 +116,17 @@ namespace WlanWizard.Lib.Control.Usb
             // looks the same as a printer without wireless.
             if (result.Item1 != 0)
             {
-                return WlanOptionStatus.NotSupported; ;
+                return WlanOptionStatus.NotSupported;
             }
 
             // 無線LAN情報取得
-            PjlData WlanOptionData = result.Item2.FirstOrDefault();
-            if (WlanOptionData == null)
+            PjlData wlanOptionData = result.Item2.FirstOrDefault();
+            if (wlanOptionData == null)
             {
                 return WlanOptionStatus.NotSupported;
             }
 
-            return PjlAnalysis.AnalyzeWlanOptionStatus(WlanOptionData);
+            return PjlAnalysis.AnalyzeWlanOptionStatus(wlanOptionData);
         }
 
         /// <summary>
@@ -223,9 +219,7 @@ namespace WlanWizard.Lib.Control.Usb
                     return false;
                 }
 
-                var analyzeResult = PjlAnalysis.AnalyzeWlanAssociateResult(wlanResultPjlData);
-                bool analyzeSuccess            = analyzeResult.Item1;
-                var wlanAssociateResult        = analyzeResult.Item2;
+                var (analyzeSuccess, wlanAssociateResult) = PjlAnalysis.AnalyzeWlanAssociateResult(wlanResultPjlData);
 
                 // Initial, or a failed analysis, means no decision yet, and the loop
                 // keeps polling. Any other result ends it with true, so true only means a final
@@ -279,7 +273,7 @@ namespace WlanWizard.Lib.Control.Usb
                 submitData.WLanEncryptMode    = ObjaccConvertor.GetObjaccWlanEncValue(apInfo.WLanEncryptModeDetail); //暗号化(互換)情報
                 submitData.TcpIpMethod        = TcpIpMethod.Auto;                                                    //IPアドレス取得方法
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Logger.Error(LogCategory.Usb, ex.Message);
                 return (false, submitData);
@@ -306,13 +300,11 @@ namespace WlanWizard.Lib.Control.Usb
                 submitData.WlanNetworkKey  = pcWlanSettings.Key;                                               // 暗号化キー
 
                 // 認証(互換値)情報
-                WlanAuthMode wLanAuthMode = ObjaccConvertor.GetObjaccAuthValue(pcWlanSettings.Auth);
-                submitData.WLanAuthMode    = wLanAuthMode;
+                submitData.WLanAuthMode    = ObjaccConvertor.GetObjaccAuthValue(pcWlanSettings.Auth);
                 // 暗号化(互換値)情報
-                WlanEncryptMode wlanEncryptMode = ObjaccConvertor.GetObjaccEncValue(pcWlanSettings.Enc);
-                submitData.WLanEncryptMode     = wlanEncryptMode;
+                submitData.WLanEncryptMode = ObjaccConvertor.GetObjaccEncValue(pcWlanSettings.Enc);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Logger.Error(LogCategory.Usb, ex.Message);
                 return (false, submitData);
@@ -350,9 +342,7 @@ namespace WlanWizard.Lib.Control.Usb
                 return result;
             }
 
-            var analyzeResult = PjlAnalysis.AnalyzeWlanReportCode(pjlData);
-            bool analyzeSuccess = analyzeResult.Item1;
-            int  wlanReportType = analyzeResult.Item2;
+            var (analyzeSuccess, wlanReportType) = PjlAnalysis.AnalyzeWlanReportCode(pjlData);
 
 
             if (!analyzeSuccess)
