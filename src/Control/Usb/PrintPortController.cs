@@ -27,7 +27,7 @@ namespace WlanWizard.Lib.Control.Usb
         /// <summary>
         /// 破棄済みフラグ
         /// </summary>
-        private bool _mDisposed;
+        private bool _disposed;
         /// <summary>
         /// 読み取りのタイムアウト設定値を取得または設定する。
         /// </summary>
@@ -161,7 +161,7 @@ namespace WlanWizard.Lib.Control.Usb
         /// <param name="isDisposing">マネージド・リソースの解放要求フラグ</param>
         private void Dispose(bool isDisposing)
         {
-            if (!_mDisposed)
+            if (!_disposed)
             {
                 // The finalizer passes false and skips _connection, which may already have been
                 // finalized. Only Dispose() closes the USB socket.
@@ -174,7 +174,7 @@ namespace WlanWizard.Lib.Control.Usb
                         _connection = null;
                     }
                 }
-                _mDisposed = true;
+                _disposed = true;
             }
         }
 

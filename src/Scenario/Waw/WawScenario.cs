@@ -19,8 +19,6 @@ using WlanWizard.Lib.Control.Waw;
 /// </summary>
 namespace WlanWizard.Lib.Scenario.Waw
 {
-    using Common = WlanWizard.Lib.Common;
-
     /// <summary>
     /// WAW シナリオ実行用クラスです。
     /// </summary>
@@ -208,7 +206,7 @@ namespace WlanWizard.Lib.Scenario.Waw
                     String jsonString = JsonConvert.SerializeObject(
                         new WawCommand
                         {
-                            Command = Common.Data.Command.Command.Exit,
+                            Command = Command.Exit,
                         }
                     );
                     // Exit is sent before Disconnect so the companion program can shut down on its
@@ -255,7 +253,7 @@ namespace WlanWizard.Lib.Scenario.Waw
                     String jsonString = JsonConvert.SerializeObject(
                         new WawCommand
                         {
-                            Command = Common.Data.Command.Command.FirstSetup,
+                            Command = Command.FirstSetup,
                         }
                     );
                     CmdPipe.Write(jsonString);
@@ -297,7 +295,7 @@ namespace WlanWizard.Lib.Scenario.Waw
                     String jsonString = JsonConvert.SerializeObject(
                         new WawCommand
                         {
-                            Command = Common.Data.Command.Command.UserSetup
+                            Command = Command.UserSetup
                         }
                     );
                     CmdPipe.Write(jsonString);
@@ -330,7 +328,7 @@ namespace WlanWizard.Lib.Scenario.Waw
                     String jsonString = JsonConvert.SerializeObject(
                         new WawCommand
                         {
-                            Command = Common.Data.Command.Command.UserSetupCancel
+                            Command = Command.UserSetupCancel
                         }
                     );
                     // Nothing waits for a reply here; any answer to UserSetupCancel has no case in
@@ -372,7 +370,7 @@ namespace WlanWizard.Lib.Scenario.Waw
                     String jsonString = JsonConvert.SerializeObject(
                         new WawCommand
                         {
-                            Command = Common.Data.Command.Command.SendWlanSettings,
+                            Command = Command.SendWlanSettings,
                             Ssid = wlan.Ssid,
                             Key = wlan.Key,
                             Auth = wlan.Auth,
@@ -417,7 +415,7 @@ namespace WlanWizard.Lib.Scenario.Waw
                     // commands, including Exit, are ignored.
                     switch (command.Command)
                     {
-                        case Common.Data.Command.Command.FirstSetup:                //WAW1
+                        case Command.FirstSetup:                //WAW1
                             _firstSetupResult = command.Result;
                             // If a reply arrives before its scenario has ever run, the token
                             // source field is still null and the resulting exception is logged and
@@ -425,12 +423,12 @@ namespace WlanWizard.Lib.Scenario.Waw
                             _firstSetupCancelTokenSource.Cancel();
                             break;
 
-                        case Common.Data.Command.Command.UserSetup:                //WAW2
+                        case Command.UserSetup:                //WAW2
                             _userSetupResult = command.Result;
                             _userSetupCancelTokenSource.Cancel();
                             break;
 
-                        case Common.Data.Command.Command.SendWlanSettings:          //WAW2 への WLAN 情報送信
+                        case Command.SendWlanSettings:          //WAW2 への WLAN 情報送信
                             _sendWlanSettingsResult = command.Result;
                             _sendWlanSettingsCancelTokenSource.Cancel();
                             break;

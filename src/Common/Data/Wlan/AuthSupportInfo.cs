@@ -28,7 +28,7 @@ namespace WlanWizard.Lib.Common.Data.Wlan
         {
             // A null, empty or non-hex string fails the parse and leaves every flag untouched, so
             // the caller must check the return value.
-            if (!long.TryParse(HexSupportInfo, System.Globalization.NumberStyles.HexNumber, null, out long HexNum))
+            if (!long.TryParse(HexSupportInfo, System.Globalization.NumberStyles.HexNumber, null, out long hexNum))
             {
                 return false;
             }
@@ -40,10 +40,10 @@ namespace WlanWizard.Lib.Common.Data.Wlan
             Wpa3Sae = true;
             // Each enterprise mode is one bit: for example, 0x15000 gives EAP-FAST (0x1000), PEAP
             // (0x4000) and EAP-TLS (0x10000) but not EAP-TTLS (0x8000).
-            EapFast = (HexNum & 0x1000) >> 12 != 0;
-            Peap = (HexNum & 0x4000) >> 14 != 0;
-            EapTtls = (HexNum & 0x8000) >> 15 != 0;
-            EapTls = (HexNum & 0x10000) >> 16 != 0;
+            EapFast = (hexNum & 0x1000) >> 12 != 0;
+            Peap = (hexNum & 0x4000) >> 14 != 0;
+            EapTtls = (hexNum & 0x8000) >> 15 != 0;
+            EapTls = (hexNum & 0x10000) >> 16 != 0;
 
             return true;
         }

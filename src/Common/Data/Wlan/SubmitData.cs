@@ -15,18 +15,18 @@ namespace WlanWizard.Lib.Common.Data.Wlan
         /// </summary>
         public int? WlanChannel { get; set; } = null;
         public string WlanNetworkKey { get; set; }
-        public WlanWizard.Lib.Common.Data.Pjl.ObjaccValue.WlanAuthMode WLanAuthMode { get; set; }
-        public WlanWizard.Lib.Common.Data.Pjl.ObjaccValue.WlanInnerAuthMode WLanInnerAuthMode { get; set; }
-        public WlanWizard.Lib.Common.Data.Pjl.ObjaccValue.WlanEncryptMode WLanEncryptMode { get; set; }
+        public ObjaccValue.WlanAuthMode WLanAuthMode { get; set; }
+        public ObjaccValue.WlanInnerAuthMode WLanInnerAuthMode { get; set; }
+        public ObjaccValue.WlanEncryptMode WLanEncryptMode { get; set; }
         /// <summary>
         /// Null means no client certificate is chosen; otherwise it is a CertInfo.CertIndex value.
         /// </summary>
         public int? WLanAuthClientCertIndex { get; set; } = null;
-        public WlanWizard.Lib.Common.Data.Pjl.ObjaccValue.WLanServerCertVerification WLanServerCertVerification { get; set; }
+        public ObjaccValue.WLanServerCertVerification WLanServerCertVerification { get; set; }
         public string WLanAuthServerId { get; set; }
         public string WLanEapUserId { get; set; }
         public string WLanEapPassword { get; set; }
-        public WlanWizard.Lib.Common.Data.Pjl.ObjaccValue.TcpIpMethod TcpIpMethod { get; set; }
+        public ObjaccValue.TcpIpMethod TcpIpMethod { get; set; }
         public string TcpIpAddress { get; set; }
         public string TcpIpSubnetMask { get; set; }
         public string TcpIpGateway { get; set; }
@@ -34,6 +34,6 @@ namespace WlanWizard.Lib.Common.Data.Wlan
         /// <summary>
         /// Defaults to infrastructure mode, so only ad-hoc setups need to set it.
         /// </summary>
-        public WlanWizard.Lib.Common.Data.Pjl.ObjaccValue.WlanCommMode WlanCommMode { get; set; } = WlanWizard.Lib.Common.Data.Pjl.ObjaccValue.WlanCommMode.Infrastructure;
+        public ObjaccValue.WlanCommMode WlanCommMode { get; set; } = ObjaccValue.WlanCommMode.Infrastructure;
     }
 }
