@@ -13,10 +13,10 @@ namespace WlanWizard.Lib.Control.Waw
     public class NamedPipeClient : IDisposable
     {
         private const string PipeName = "wlanpipe";
-        private byte[] _receiveField;
+        private byte[] _receiveBuffer;
         private NamedPipeClientStream _client;
 
-        public delegate Task Rcv(byte[] revBuf);
+        public delegate Task Rcv(byte[] rcvBuf);
 
         /// <summary>
         /// Called on the read callback thread; its task is not awaited, so the next read starts as
@@ -89,8 +89,8 @@ namespace WlanWizard.Lib.Control.Waw
         {
             // A new array for each read lets the handler keep the previous one. The handler always
             // gets all 1024 bytes, not just the count read.
-            _receiveField = new byte[1024];
-            _client.BeginRead(_receiveField, 0, _receiveField.Length, ReceiveCallback, null);
+            _receiveBuffer = new byte[1024];
+            _client.BeginRead(_receiveBuffer, 0, _receiveBuffer.Length, ReceiveCallback, null);
             Logger.Inform(LogCategory.Waw3, "NamedPipe: Now waiting.");
         }
 
@@ -116,7 +116,7 @@ namespace WlanWizard.Lib.Control.Waw
                 return;
             }
 
-            RcvFunc?.Invoke(_receiveField);
+            RcvFunc?.Invoke(_receiveBuffer);
 
             BeginRead();
         }

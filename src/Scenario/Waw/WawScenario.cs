@@ -398,9 +398,9 @@ namespace WlanWizard.Lib.Scenario.Waw
         /// <summary>
         /// 名前付きパイプに非同期で受信を行います。
         /// </summary>
-        /// <param name="revBuf">受信データ</param>
+        /// <param name="rcvBuf">受信データ</param>
         /// <returns>非同期タスク</returns>
-        private async Task RcvAsync(Byte[] revBuf)
+        private async Task RcvAsync(Byte[] rcvBuf)
         {
             try
             {
@@ -408,7 +408,7 @@ namespace WlanWizard.Lib.Scenario.Waw
                 {
                     // Replies are decoded as ASCII; an invalid JSON payload throws and is only
                     // logged, so the waiting scenario then runs to its timeout.
-                    var command = JsonConvert.DeserializeObject<WawCommand>(Encoding.ASCII.GetString(revBuf));
+                    var command = JsonConvert.DeserializeObject<WawCommand>(Encoding.ASCII.GetString(rcvBuf));
                     if (command == null) return;
 
                     // Only the three replies that have a waiting scenario are handled; other
